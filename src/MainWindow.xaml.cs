@@ -1,0 +1,10 @@
+namespace Updater
+{
+    public partial class MainWindow
+    {
+        public MainWindow()
+        {
+            InitializeComponent();
+        }
+    }
+}

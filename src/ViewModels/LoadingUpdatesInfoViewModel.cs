@@ -1,0 +1,6 @@
+namespace Updater.ViewModels
+{
+    public class LoadingUpdatesInfoViewModel
+    {
+    }
+}
