@@ -116,7 +116,6 @@ namespace Jalmenex.Updater
                         source.CopyTo(target);
                     File.WriteAllText(Path.Combine(folder, ConfigFileName), _config);
                     parameter.Name = setupPath;
-                    host.SetText($"Downloaded {setupPath}");
                 }
                 catch (Exception e)
                 {
