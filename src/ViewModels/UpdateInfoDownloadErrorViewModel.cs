@@ -31,7 +31,7 @@ namespace Updater.ViewModels
                     .ContinueWith(t => updater);
                 tasks.Add(task);
             }
-            _parentVm.UpdatesInfoLoaded(tasks.ToArray());
+            Task.Factory.ContinueWhenAll(tasks.ToArray(), _parentVm.UpdatesInfoLoaded);
         }
 
         public void Cancel()

@@ -53,21 +53,22 @@ namespace Updater.ViewModels
                 if (_selectedUpdate != null && _selectedUpdate.Description==null)
                 {
                     //то загружаем
-                       LoaderOfUpdates.LoadFileAsync(_selectedUpdate.UpdatePath,
+                       var update = _selectedUpdate;
+                       LoaderOfUpdates.LoadFileAsync(update.UpdatePath,
                                                       Config.DescriptionFileName,
-                                                      DescriptionFileLoadResult,
-                                                      DescriptionFileLoadError);
+                                                      stream => DescriptionFileLoadResult(update, stream),
+                                                      exception => DescriptionFileLoadError(update, exception));
                 }
             }
         }
        
-        private void DescriptionFileLoadError(Exception exception)
+        private void DescriptionFileLoadError(UpdateViewModel update, Exception exception)
         {
-            _selectedUpdate.Description = $"Error loading description: {exception?.Message}";
+            update.Description = $"Error loading description: {exception?.Message}";
         }
 
         private readonly CultureInfo _currentCult;
-        private void DescriptionFileLoadResult(Stream stream)
+        private void DescriptionFileLoadResult(UpdateViewModel update, Stream stream)
         {
             using (var sr = new StreamReader(stream))
             {
@@ -79,11 +80,11 @@ namespace Updater.ViewModels
                         typeof(UpdateDescription),
                         typeof(LangDescription)
                     });
-                    _selectedUpdate.Description = updDes.GetLocalizationDescription(_currentCult);
+                    update.Description = updDes.GetLocalizationDescription(_currentCult);
                 }
                 catch (Exception)
                 {
-                    _selectedUpdate.Description = jsonString;
+                    update.Description = jsonString;
                 }
                 
             }
