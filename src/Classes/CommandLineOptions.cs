@@ -41,8 +41,7 @@ namespace Updater.Classes
             {
                 try
                 {
-                    var version = new System.Version($"{VersionPlain}");
-                    return version;
+                    return new System.Version(VersionPlain);
                 }
                 catch (Exception)
                 {
