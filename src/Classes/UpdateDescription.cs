@@ -25,9 +25,9 @@ namespace Updater.Classes
         public string GetLocalizationDescription(CultureInfo culture)
         {
 
-            var desEn= Items.FirstOrDefault(e => e.Language.ToLower() == culture.TwoLetterISOLanguageName);
+            var langDescription = Items.FirstOrDefault(e => e.Language.ToLower() == culture.TwoLetterISOLanguageName);
 
-            var desc = desEn?.Description;
+            var desc = langDescription?.Description;
 
             if (desc == null || desc.IsEmpty())
                 return string.Empty;

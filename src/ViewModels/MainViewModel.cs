@@ -108,10 +108,10 @@ namespace Updater.ViewModels
                 if (_options.AutoUpdateCheckPath == null)
                     return;
 
-                var jsonObj = new UpdateInfo {IsAutoCheckEnabled = _updateNotificationSettings};
-                var objJson = Serialization.SerializeJson(jsonObj,null);
+                var updateInfo = new UpdateInfo {IsAutoCheckEnabled = _updateNotificationSettings};
+                var json = Serialization.SerializeJson(updateInfo,null);
 
-                System.IO.File.WriteAllText(_options.AutoUpdateCheckPath, objJson);
+                System.IO.File.WriteAllText(_options.AutoUpdateCheckPath, json);
             }
         }
 
